@@ -38,7 +38,7 @@ namespace W2W3Windows
    file.DropDownItems.Add(new ToolStripSeparator());
    file.DropDownItems.Add("&Import Excel Workbook...",null,(s,e)=>{using(var d=new OpenFileDialog{Filter="Excel workbook (*.xlsx)|*.xlsx"})if(d.ShowDialog(this)==DialogResult.OK)ImportExcel(d.FileName);});
    file.DropDownItems.Add("&Create W-2 PDF...",null,(s,e)=>CreatePdf());
-   file.DropDownItems.Add(maskItem);maskItem.CheckedChanged+=(s,e)=>{data.MaskSsn=maskItem.Checked;RefreshView();};
+   file.DropDownItems.Add(maskItem);maskItem.Click+=(s,e)=>{data.MaskSsn=maskItem.Checked;RefreshView();};
    file.DropDownItems.Add(new ToolStripSeparator());
    file.DropDownItems.Add("E&xit",null,(s,e)=>Close());
    var tools=new ToolStripMenuItem("&Tools");
