@@ -16,7 +16,7 @@ namespace W2W3Windows
             StringBuilder error=new StringBuilder(2048); int count=W2ExcelSheetCount(path,error,error.Capacity);
             if(count<0) throw new InvalidOperationException(error.Length>0?error.ToString():"The Excel workbook could not be opened.");
             List<string> names=new List<string>();
-            for(int i=0;i<count;i++){ StringBuilder b=new StringBuilder(512); error.Clear(); if(W2ExcelSheetName(path,i,b,b.Capacity,error,error.Capacity)==0) throw new InvalidOperationException(error.Length>0?error.ToString():"A worksheet name could not be read."); names.Add(string.IsNullOrWhiteSpace(b.ToString())?"Sheet "+(i+1).ToString():b.ToString()); }
+            for(int i=0;i<count;i++){ StringBuilder b=new StringBuilder(512); error.Clear(); if(W2ExcelSheetName(path,i,b,b.Capacity,error,error.Capacity)==0) throw new InvalidOperationException(error.Length>0?error.ToString():"A worksheet name could not be read."); names.Add(string.IsNullOrWhiteSpace(b.ToString())?"Sheet "+(i+1):b.ToString()); }
             return names;
         }
         public static string Import(string path, int sheetIndex, out int importedRows, out int skippedRows)
